@@ -11,7 +11,7 @@ namespace Licensemanager
     {
         System.ComponentModel.IContainer components;
         readonly bool bDe;
-        readonly LicenseManager.LicenseInfo _lic;
+        readonly ActivationForm.LicenseInfo _lic;
         readonly Action _refresh;
 
         Label lblCompany, lblName, lblEmail, lblKey;
@@ -25,7 +25,7 @@ namespace Licensemanager
         /// lic supplies product config and status text. refresh is called after each licence change
         /// so the caller can update lic before this form re-reads its status.
         /// </summary>
-        public ManageForm(LicenseManager.LicenseInfo lic, Action refresh, bool isGerman)
+        public ManageForm(ActivationForm.LicenseInfo lic, Action refresh, bool isGerman)
         {
             _lic = lic;
             _refresh = refresh;
