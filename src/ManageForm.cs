@@ -122,8 +122,8 @@ namespace Licensemanager
 
         private void activateBtn_Click(object sender, EventArgs e)
         {
-            // Stays 0 if the call throws or metadata validation fails. A failed validation returns
-            // early, before this point.
+            // Takes the exception's code if the call throws. A failed validation returns early,
+            // before this point.
             int code = 0;
             try
             {
@@ -145,12 +145,12 @@ namespace Licensemanager
                         ? "Falls Sie nicht in einer VM arbeiten stellen Sie sicher das die Systemzeit richtig ist!"
                         : "If you are not working in a VM, make sure the systemtime is correct!");
                 }
+                code = ex.Code;
                 LicenseManager.LogError(ex);
                 statusLbl.Text = Error(ex);
             }
 
-            // This replaces the error text set in the catch block. Code 0 is also the value left
-            // after an exception.
+            // This replaces the error text set in the catch block.
             statusLbl.Text = code == 0
                 ? (bDe ? "Trial aktiv" : "Trial active")
                 : code == 69
@@ -175,6 +175,7 @@ namespace Licensemanager
             }
             catch (Cryptlex.LexActivatorException ex)
             {
+                code = ex.Code;
                 LicenseManager.LogError(ex);
                 statusLbl.Text = Error(ex);
             }
